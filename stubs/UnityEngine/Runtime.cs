@@ -1,0 +1,38 @@
+// Stand-in for the engine's clock, log and script attributes (UnityEngine), not the real engine.
+using System;
+
+namespace UnityEngine
+{
+    /// <summary>The engine's clock; here the host advances it.</summary>
+    public static class Time
+    {
+        public static float time;
+        public static float fixedDeltaTime = 0.02f;
+    }
+
+    public static class Debug
+    {
+        public static void Log(object message, Object context)
+        {
+            Console.WriteLine(message);
+        }
+    }
+
+    [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
+    public class HeaderAttribute : Attribute
+    {
+        public HeaderAttribute(string header) { }
+    }
+
+    [AttributeUsage(AttributeTargets.Field)]
+    public class TooltipAttribute : Attribute
+    {
+        public TooltipAttribute(string tooltip) { }
+    }
+
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+    public class RequireComponent : Attribute
+    {
+        public RequireComponent(Type type) { }
+    }
+}
