@@ -18,19 +18,16 @@ namespace UnityEngine
         }
     }
 
-    [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
     public class HeaderAttribute : Attribute
     {
         public HeaderAttribute(string header) { }
     }
 
-    [AttributeUsage(AttributeTargets.Field)]
     public class TooltipAttribute : Attribute
     {
         public TooltipAttribute(string tooltip) { }
     }
 
-    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public class RequireComponent : Attribute
     {
         public RequireComponent(Type type) { }
