@@ -89,8 +89,6 @@ namespace GarlaTro
 
                     if (Hinge == null) return;
 
-                    bool isGrippingGun = Wep.IsHeld && this.IsHeld;
-
                     // The spring tracks the hand while the break is closed or both hands are on;
                     // otherwise it goes limp at its current angle.
                     if (!Wep.IsBreakOpen || (Wep.IsHeld && this.IsHeld))
