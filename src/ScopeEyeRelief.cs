@@ -488,13 +488,6 @@ namespace GarlaTro
             }
 
             /// <summary>
-            /// Where is the eye relative to the sight?
-            ///
-            /// axialErrorM &gt; 0 : eye is BEHIND the ideal point → want more gun(lengthen)
-            /// axialErrorM &lt; 0 : eye is TOO CLOSE            → want less gun(shorten)
-            /// lateral          : eye is off the scope AXIS → no stock adjustment or outside the rate
-            /// </summary>
-            /// <summary>
             /// Returns how far a reading is past the sight, in units of dist: 0 = on the sight.
             /// Being past the axial window either way, or in front of the ideal eye point,
             /// both count as outside.
@@ -513,6 +506,13 @@ namespace GarlaTro
                 return Mathf.Max(pastWindow, pastIdeal) / dist;
             }
 
+            /// <summary>
+            /// Where is the eye relative to the sight?
+            ///
+            /// axialError &gt; 0  : eye is BEHIND the ideal point → want more gun(lengthen)
+            /// axialError &lt; 0  : eye is TOO CLOSE            → want less gun(shorten)
+            /// lateral          : eye is off the scope AXIS → no stock adjustment or outside the rate
+            /// </summary>
             SightState EvaluateSight(Transform eye, out float axialError, out float outside)
             {
                 axialError = 0f;
